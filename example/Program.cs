@@ -16,6 +16,7 @@ ObroVia effect = go.AddComponent<ObroVia> ();
 effect.loop = args.Contains ("--loop");
 ParticleSystem.Particle[] shown = new ParticleSystem.Particle[10000];
 int frame = 0;
+int frames = (int) System.Math.Round (3.0f / Time.fixedDeltaTime);
 
 foreach (string file in files) {
 	// Assigning source as a user swapping the asset would: ObroVia's Update reloads it.
@@ -24,7 +25,7 @@ foreach (string file in files) {
 		go.SendMessage ("OnEnable");
 	}
 	System.Console.WriteLine ("playing " + effect.source.name);
-	for (int i = 0; i < 3.0f / Time.fixedDeltaTime; i++) {
+	for (int i = 0; i < frames; i++) {
 		go.SendMessage ("Update");
 		system.Step (Time.fixedDeltaTime);
 		go.SendMessage ("LateUpdate");
