@@ -16,7 +16,7 @@ ObroVia effect = go.AddComponent<ObroVia> ();
 effect.loop = args.Contains ("--loop");
 ParticleSystem.Particle[] shown = new ParticleSystem.Particle[10000];
 int frame = 0;
-int frames = (int) System.Math.Round (3.0f / Time.fixedDeltaTime);
+int frames = (int) System.Math.Round (3.0f / Time.deltaTime);
 
 foreach (string file in files) {
 	// Assigning source as a user swapping the asset would: ObroVia's Update reloads it.
@@ -27,7 +27,7 @@ foreach (string file in files) {
 	System.Console.WriteLine ("playing " + effect.source.name);
 	for (int i = 0; i < frames; i++) {
 		go.SendMessage ("Update");
-		system.Step (Time.fixedDeltaTime);
+		system.Step (Time.deltaTime);
 		go.SendMessage ("LateUpdate");
 		if (++frame % 10 == 0) {
 			int count = system.GetParticles (shown);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 [ExecuteInEditMode]
 public class ObroVia : MonoBehaviour {
@@ -89,9 +90,16 @@ public class ObroVia : MonoBehaviour {
 		gameObject.GetComponent<ParticleSystem>().hideFlags = HideFlags.HideInInspector;
 		textureWidth = DEFAULT_TEXTURE_WIDTH;
 		
+		// The file's numbers always use a point as their decimal separator.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		// Parse must run first because the pool sizes and emission settings below depend on
 		// mMaxNumParticles and mLifespan.
-		Parse ();
+		try {
+			Parse ();
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
 		uParticles = new ParticleSystem.Particle[mMaxNumParticles];
 		iParticles = new DravarexParticle[mMaxNumParticles];
 		
@@ -107,7 +115,7 @@ public class ObroVia : MonoBehaviour {
 	}
 	
 	void OnEnable(){
-		if (!initialized) {
+		if (!initialized && source != null) {
 			initialized = true;
 			Initialize ();
 			Restart();
@@ -115,6 +123,11 @@ public class ObroVia : MonoBehaviour {
 	}
 	
 	void Update () {
+		// A source given after the component was enabled starts the effect here.
+		if (!initialized) {
+			OnEnable ();
+		}
+
 		// The first name seen is only recorded, because OnEnable has already initialised from it.
 		// Any later change reparses and restarts. The return skips the loop handling for this
 		// frame.
@@ -154,10 +167,10 @@ public class ObroVia : MonoBehaviour {
 			}
 			
 			if (loop && GetComponent<ParticleSystem>().enableEmission == false) {
-				// The counter is in milliseconds to match loopDelay, and it advances by the fixed
-				// time step once per frame. For example, a step of 0.02 adds 20 per frame, so a
-				// delay of 1000 takes about 50 frames.
-				loopCounter += Time.fixedDeltaTime * 1000;
+				// The counter is in milliseconds to match loopDelay, and it advances by the frame's
+				// time once per frame. For example, a frame of 0.02 adds 20, so a delay of 1000
+				// takes about 50 frames.
+				loopCounter += Time.deltaTime * 1000;
 				if (loopCounter > loopDelay) {
 					Restart ();
 				}
@@ -181,13 +194,16 @@ public class ObroVia : MonoBehaviour {
 	}
 	
 	void LateUpdate () {
+		if (!initialized) {
+			return;
+		}
 		int i = 0;
 		
 		// Engine slot j is paired with iParticles[j]. The count cannot exceed the pool size
 		// because uParticles has exactly mMaxNumParticles entries.
 		int count = GetComponent<ParticleSystem>().GetParticles (uParticles);
 		
-		float passedTime = Time.fixedDeltaTime;
+		float passedTime = Time.deltaTime;
 		int j;
 		while (i < count) {
 			j = i;
@@ -198,7 +214,7 @@ public class ObroVia : MonoBehaviour {
 			if (!p.active && p.currentTime == 0.0f) {
 				uParticles[j].size = 0.0f;
 			} else {
-				uParticles[j].position = new Vector3 (p.x, p.y, 0.0f);
+				uParticles[j].position = new Vector3 (p.x, mFlipVertical ? -p.y : p.y, 0.0f);
 				uParticles[j].rotation = p.rotation;
 				uParticles[j].color = p.color; // Color32
 				// Scale is size divided by texture width. For example, a start size of 32 on a 64
@@ -282,10 +298,6 @@ public class ObroVia : MonoBehaviour {
 			particle.velocityY += passedTime * (mGravityY + normalY + radialY);
 			particle.x += particle.velocityX * passedTime;
 			particle.y += particle.velocityY * passedTime;
-		}
-		
-		if (mFlipVertical) {
-			particle.y *= -1.0f;
 		}
 		
 		particle.scale += particle.scaleDelta * passedTime;
@@ -414,8 +426,7 @@ public class ObroVia : MonoBehaviour {
 		mFlipVertical = elemList [0].Attributes ["value"].Value == "0";
 
 		elemList = xmlDoc.GetElementsByTagName ("sourcePositionVariance");
-		// Convert.ToSingle parses with the current culture, so the decimal separator in the file
-		// must match it.
+		// Convert.ToSingle parses with the current culture, which Initialize sets to the invariant one.
 		mEmitterXVariance = System.Convert.ToSingle (elemList [0].Attributes ["x"].Value);
 		mEmitterYVariance = System.Convert.ToSingle (elemList [0].Attributes ["y"].Value);
 

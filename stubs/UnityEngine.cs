@@ -212,6 +212,7 @@ namespace UnityEngine {
 
 	public static class Time {
 		public static float maximumDeltaTime = 0.3333333f;
-		public static float fixedDeltaTime = 0.02f;
+		// The last frame's length, which the host sets each frame as the engine does.
+		public static float deltaTime = 0.02f;
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -38,10 +39,11 @@ public class ObroViaTests {
 		return (go, system, effect);
 	}
 
-	static void Frames (GameObject go, ParticleSystem system, int n) {
+	static void Frames (GameObject go, ParticleSystem system, int n, float dt = DT) {
+		Time.deltaTime = dt;
 		for (int i = 0; i < n; i++) {
 			go.SendMessage ("Update");
-			system.Step (DT);
+			system.Step (dt);
 			go.SendMessage ("LateUpdate");
 		}
 	}
@@ -63,6 +65,10 @@ public class ObroViaTests {
 		Assert.Equal (80 * 0.2f - 40 * DT * DT * 55, p.position.y, 3);
 		Assert.Equal ((48 + (12 - 48) / 1.5f * 0.2f) / 64 * 50, p.size, 3);
 		Assert.Equal (new byte[] { 255, 111, 0, 221 }, new[] { p.color.r, p.color.g, p.color.b, p.color.a });
+		// Flipped, at 25 frames a second: the same path upside down, in real time.
+		var (flippedGo, flipped, _) = Play (Pex ("fire", "yCoordFlipped value=0"));
+		Frames (flippedGo, flipped, 5, 0.04f);
+		Assert.Equal (-(80 * 0.2f - 40 * 0.04f * 0.04f * 15), First (flipped).position.y, 3);
 	}
 
 	[Fact]
@@ -83,8 +89,8 @@ public class ObroViaTests {
 		Assert.True (system.enableEmission);
 		Frames (go, system, 1);
 		Assert.False (system.enableEmission);
-		// The delay counts from the frame that stopped emission: 20 ms a frame.
-		Frames (go, system, 8);
+		// The delay counts in real time from the frame that stopped emission: 20 ms, then 40 ms a frame.
+		Frames (go, system, 4, 0.04f);
 		Assert.False (system.enableEmission);
 		Frames (go, system, 5);
 		Assert.Equal (loop, system.enableEmission);
@@ -93,6 +99,12 @@ public class ObroViaTests {
 
 	[Fact]
 	public void LiveEditReloads () {
+		// Enabled before a source is given, it waits for one.
+		var (waiting, idle, late) = Play (null);
+		Frames (waiting, idle, 1);
+		late.source = Pex ("fire");
+		Frames (waiting, idle, 1);
+		Assert.Equal (DT, idle.time, 4);
 		var (go, system, effect) = Play (Pex ("fire", "duration value=5"));
 		Frames (go, system, 5);
 		effect.source = Pex ("smoke", "duration value=5", "maxParticles value=50");
@@ -112,6 +124,18 @@ public class ObroViaTests {
 		var (go, sized, _) = Play (Pex ("fire", "startParticleSize value=-10", "finishParticleSize value=-20"));
 		Frames (go, sized, 1);
 		Assert.Equal (0.1f / 64 * 50, First (sized).size, 4);
+		// A decimal comma in the user's culture changes nothing, and the culture stays.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo) CultureInfo.InvariantCulture.Clone ();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try {
+			Assert.Equal (100 / 1.5f, Play (Pex ("fire")).Item2.emissionRate, 3);
+			Assert.Same (comma, CultureInfo.CurrentCulture);
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
