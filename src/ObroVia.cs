@@ -412,9 +412,8 @@ public class ObroVia : MonoBehaviour {
 	}
 	
 	private void Parse () {
-		string DOMString = source.text;
 		XmlDocument xmlDoc = new XmlDocument ();
-		xmlDoc.LoadXml (DOMString);
+		xmlDoc.LoadXml (source.text);
 
 		XmlNodeList elemList = xmlDoc.GetElementsByTagName ("texture");
 		// Each element and attribute read in this method must be present. A missing one throws
