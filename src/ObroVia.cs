@@ -199,32 +199,30 @@ public class ObroVia : MonoBehaviour {
 		}
 		int i = 0;
 		
-		// Engine slot j is paired with iParticles[j]. The count cannot exceed the pool size
+		// Engine slot i is paired with iParticles[i]. The count cannot exceed the pool size
 		// because uParticles has exactly mMaxNumParticles entries.
 		int count = GetComponent<ParticleSystem>().GetParticles (uParticles);
 		
 		float passedTime = Time.deltaTime;
-		int j;
 		while (i < count) {
-			j = i;
-			DravarexParticle p = iParticles[j];
+			DravarexParticle p = iParticles[i];
 			UpdateParticle (p, passedTime);
 			// A particle that has just been reset and not re-initialised is shown at size 0 rather
 			// than removed from the system.
 			if (!p.active && p.currentTime == 0.0f) {
-				uParticles[j].size = 0.0f;
+				uParticles[i].size = 0.0f;
 			} else {
-				uParticles[j].position = new Vector3 (p.x, mFlipVertical ? -p.y : p.y, 0.0f);
-				uParticles[j].rotation = p.rotation;
-				uParticles[j].color = p.color; // Color32
+				uParticles[i].position = new Vector3 (p.x, mFlipVertical ? -p.y : p.y, 0.0f);
+				uParticles[i].rotation = p.rotation;
+				uParticles[i].color = p.color; // Color32
 				// Scale is size divided by texture width. For example, a start size of 32 on a 64
 				// wide texture gives 0.5, which becomes 25 here.
-				uParticles[j].size = p.scale * 50;
+				uParticles[i].size = p.scale * 50;
 				
 				// Scale keeps changing at its rate for as long as the particle is updated, so it
 				// can drop below zero.
-				if (uParticles[j].size < 0.0f) {
-					uParticles[j].size = 0.0f;
+				if (uParticles[i].size < 0.0f) {
+					uParticles[i].size = 0.0f;
 				}
 			}
 			i++;
